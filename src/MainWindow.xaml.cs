@@ -24,8 +24,8 @@ namespace AIPhotoUpscaler;
 public partial class MainWindow : Window
 {
     /// <summary>
-    /// Path of the image that Upscale sends. Import sets it only after the image passes validation;
-    /// a drop sets it before validation runs.
+    /// Path of the image that Upscale sends. Import and drop set it only after the image passes
+    /// validation.
     /// </summary>
     string tmpInputPath;
     string imagePath;
@@ -70,8 +70,10 @@ public partial class MainWindow : Window
             if (filePaths != null && filePaths.Length > 0)
             {
                 // Only the first dropped file is used; any others are ignored.
-                imagePath = filePaths[0];
-                await Init(imagePath);
+                if (await Init(filePaths[0]))
+                {
+                    imagePath = filePaths[0];
+                }
             }
         }
         catch (Exception ex)
@@ -269,7 +271,7 @@ public partial class MainWindow : Window
                         DisplayImage(base64Image);
                         AfterProcess();
 
-                        ErrorMessages.InsertLog("Image displayed successfully.", System.Diagnostics.EventLogEntryType.Error);
+                        ErrorMessages.InsertLog("Image displayed successfully.", System.Diagnostics.EventLogEntryType.Information);
                     }
                     catch (HttpRequestException)
                     {
@@ -380,10 +382,12 @@ public partial class MainWindow : Window
 
     async Task<bool> Init(string filePath)
     {
+        var shownImage = ((MainViewModel)DataContext).ImgInput;
         ((MainViewModel)DataContext).ImgInput = new BitmapImage(new Uri(filePath)); ;
-        // Returns false when validation fails. The rejected image stays in ImgInput.
+        // Returns false when validation fails, and shows again the image shown before.
         if (!await IsTheImageValidAsync())
         {
+            ((MainViewModel)DataContext).ImgInput = shownImage;
             return false;
         }
         return true;

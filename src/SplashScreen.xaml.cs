@@ -45,6 +45,7 @@ namespace AIPhotoUpscaler
                 // the whole application.
                 flg_shutdown_onClose = false;
 
+                Application.Current.MainWindow = mainwindow;
                 this.Close();
                 mainwindow.Show();
             }
