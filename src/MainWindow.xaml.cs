@@ -184,7 +184,11 @@ public partial class MainWindow : Window
             // was imported.
             if (!File.Exists(imagePath))
             {
-                Console.WriteLine("File not found: " + imagePath);
+                new MessageWindow("File not found: " + imagePath, "Error")
+                {
+                    Owner = Window.GetWindow(this),
+                    WindowStartupLocation = WindowStartupLocation.CenterOwner
+                }.Show();
                 AfterProcess();
                 return;
             }
@@ -264,8 +268,8 @@ public partial class MainWindow : Window
                             }
                         };
 
-                        // A missing result_base64 or malformed Base64 throws here and is handled
-                        // by the outer catch.
+                        // A missing result_base64, malformed Base64 or bytes that DisplayImage
+                        // cannot decode throw here and are handled by the outer catch.
                         var base64Image = Convert.FromBase64String(
                                     JsonConvert.DeserializeObject<ApiResponse>(responseContent, settings).result_base64);
                         DisplayImage(base64Image);
@@ -275,11 +279,13 @@ public partial class MainWindow : Window
                     }
                     catch (HttpRequestException)
                     {
-                        // A network failure only re-enables the controls; no message is shown.
+                        // A network failure re-enables the controls, then goes to the outer
+                        // catch, which shows and logs it.
                         Application.Current.Dispatcher.Invoke(() =>
                         {
                             AfterProcess();
                         });
+                        throw;
                     }
                 }
             }
@@ -377,6 +383,7 @@ public partial class MainWindow : Window
         catch (Exception ex)
         {
             ErrorMessages.InsertLog("Error in DisplayImage: " + ex.Message, System.Diagnostics.EventLogEntryType.Error);
+            throw;
         }
     }
 
@@ -460,6 +467,7 @@ public partial class MainWindow : Window
                         memoryStream.Position = 0;
                         memoryStream.CopyTo(fileStream);
                     }
+                    System.IO.File.Delete(tempPngFilePath);
 
                     // This flag is set inside the lambda and read only after the await, so the
                     // write happens before the check.

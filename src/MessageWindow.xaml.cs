@@ -47,10 +47,11 @@ public partial class MessageWindow : Window
             top = parentWindow.Top;
         }
 
-        // Centers this window over the main window. For example, a main window at (100,50) sized
-        // 1000x600 and a 300x150 message give Left 450 and Top 275.
-        Left = left + (parentWindow.Width - ActualWidth) / 2;
-        Top = top + (parentWindow.Height - ActualHeight) / 2;
+        // Centers this window over the main window, using its shown size, which for a maximized
+        // window is the screen's. For example, a main window at (100,50) sized 1000x600 and a
+        // 300x150 message give Left 450 and Top 275.
+        Left = left + (parentWindow.ActualWidth - ActualWidth) / 2;
+        Top = top + (parentWindow.ActualHeight - ActualHeight) / 2;
     }
 
     private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
