@@ -1,15 +1,5 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
-using MahApps.Metro.Controls;
-using General.Helpers;
 using System.Threading;
-using System.Windows.Documents;
-using System.Net.Http;
-using Newtonsoft.Json;
-using System.Net.NetworkInformation;
-using System.Text.Json;
-using AIPhotoUpscaler.Model;
 
 namespace AIPhotoUpscaler
 {
