@@ -27,7 +27,6 @@ public partial class MainWindow : Window
     /// Path of the image that Upscale sends. Import and drop set it only after the image passes
     /// validation.
     /// </summary>
-    string tmpInputPath;
     string imagePath;
     public MainWindow()
     {
