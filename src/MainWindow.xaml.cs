@@ -389,7 +389,7 @@ public partial class MainWindow : Window
     async Task<bool> Init(string filePath)
     {
         var shownImage = ((MainViewModel)DataContext).ImgInput;
-        ((MainViewModel)DataContext).ImgInput = new BitmapImage(new Uri(filePath)); ;
+        ((MainViewModel)DataContext).ImgInput = new BitmapImage(new Uri(filePath));
         // Returns false when validation fails, and shows again the image shown before.
         if (!await IsTheImageValidAsync())
         {
