@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -251,7 +252,7 @@ public partial class MainWindow : Window
                             // makes GetApiKey return the next valid key on the recursive call.
                             // Recursion stops when no valid key is left and GetApiKey returns
                             // null. Other error statuses only re-enable the controls.
-                            if (response.StatusCode.ToString() == "TooManyRequests")
+                            if (response.StatusCode == HttpStatusCode.TooManyRequests)
                             {
                                 SetIsValidForApiKey(apiKey, false);
                                 await UpscaleAsync();
