@@ -347,11 +347,7 @@ public partial class MainWindow : Window
     {
         // Returns the first key still flagged valid, or null once every key has been marked
         // invalid.
-        var key = ((App)Application.Current).ViewModel.ApiKeysList.FirstOrDefault(api => api.IsValid == true);
-        if (key != null)
-            return key;
-        else
-            return null;
+        return ((App)Application.Current).ViewModel.ApiKeysList.FirstOrDefault(api => api.IsValid);
     }
 
     private void About_Click(object sender, RoutedEventArgs e)
